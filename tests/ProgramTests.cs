@@ -30,16 +30,17 @@ namespace ProgramTests
             }
             var output = new List<string>();
             var errors = new List<string>();
+            var gate = new object();
             using var process = new Process { StartInfo = start };
-            process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
-            process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (output) errors.Add(e.Data); };
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (gate) output.Add(e.Data); };
+            process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (gate) errors.Add(e.Data); };
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(30))
             {
-                lock (output)
+                lock (gate)
                 {
                     if (done(output, errors))
                     {
@@ -50,7 +51,7 @@ namespace ProgramTests
             }
             process.Kill(true);
             process.WaitForExit();
-            lock (output)
+            lock (gate)
             {
                 return (output.ToList(), errors.ToList());
             }
