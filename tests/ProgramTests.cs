@@ -73,7 +73,7 @@ namespace ProgramTests
             var stopped = Stopwatch.StartNew();
             var (output, errors) = Run("Video", new Dictionary<string, string>
                 {
-                    ["MCP2210_GPIO"] = "1,0,0,1",
+                    ["MCP2210_GPIO"] = "1,0,0,1,1",
                     ["MCP2210_ADC"] = "8FFF,1000,0800,0FFF",
                 },
                 (output, errors) =>

@@ -55,6 +55,7 @@ namespace Video
             byte[] dataFromRx2 = new byte[2];
             uint svetik = 1;
             uint state = 0;
+            uint pressed = 0;
 
             byte[] gpioSetting = { 0, 0, 0, 0, 1, 0, 0, 0, 0 };
             MCP2210.M_Mcp2210_SetGpioConfig(handle,
@@ -70,12 +71,13 @@ namespace Video
             while (true)
             {
                 MCP2210.M_Mcp2210_GetGpioPinVal(handle, ref state);
-                // The toggle runs on every poll while bit 0 is set, so holding the button flips
-                // measuring every 100 ms.
-                if ((state & 1u) == 1u)
+                // The toggle runs only on the poll where bit 0 becomes set, so holding the button
+                // flips measuring once.
+                if ((state & 1u) == 1u && pressed == 0u)
                 {
                     Сhange(ref work, ref svetik);
                 }
+                pressed = state & 1u;
                 if (work == 1)
                 {
                     // numDevices is reused for the status code, and any nonzero value counts as a
