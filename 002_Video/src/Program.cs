@@ -9,7 +9,7 @@ namespace Video
         /// <summary>
         /// Keeps svetik the inverse of work, so the indicator is lit only while measuring is off.
         /// </summary>
-        private static void Сhange(ref uint work, ref uint svetik)
+        private static void Change(ref uint work, ref uint svetik)
         {
             if (work == 0)
             {
@@ -75,7 +75,7 @@ namespace Video
                 // flips measuring once.
                 if ((state & 1u) == 1u && pressed == 0u)
                 {
-                    Сhange(ref work, ref svetik);
+                    Change(ref work, ref svetik);
                 }
                 pressed = state & 1u;
                 if (work == 1)
