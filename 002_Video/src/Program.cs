@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using mcp2210_dll_m;
 
 namespace Video
@@ -28,7 +27,7 @@ namespace Video
             ushort temp1 = 0;
             double result = 0;
             uint work = 0;
-            numDevices = MCP2210.M_Mcp2210_GetConnectedDevCount((ushort)1240, (ushort)222);
+            numDevices = MCP2210.M_Mcp2210_GetConnectedDevCount(1240, 222);
             if (numDevices == 0)
             {
                 Console.WriteLine("Error! Not connected module!");
@@ -39,9 +38,8 @@ namespace Video
             {
                 Console.WriteLine("Module connected! Let's open!");
             }
-            StringBuilder serial = null;
             // Index 0 opens the first matching device.
-            IntPtr handle = MCP2210.M_Mcp2210_OpenByIndex((ushort)1240, (ushort)222, 0, serial);
+            IntPtr handle = MCP2210.M_Mcp2210_OpenByIndex(1240, 222, 0, null);
             uint bitRate = 10000;
             uint activeCsVal = 0x00FFFF10;
             uint idleCsVal = 0x00FFFFEF;
@@ -98,7 +96,7 @@ namespace Video
                         // which is about 0.3117 V.
                         temp1 <<= 1;
                         temp1 >>= 4;
-                        result = (double)temp1 * 0.00061;
+                        result = temp1 * 0.00061;
                         Console.WriteLine(result);
                     }
                 }
