@@ -24,7 +24,7 @@ namespace Video
         static void Main(string[] args)
         {
             int numDevices = 0;
-            ushort temp1 = 0;
+            ushort data = 0;
             double result = 0;
             uint work = 0;
             numDevices = MCP2210.M_Mcp2210_GetConnectedDevCount(1240, 222);
@@ -49,8 +49,8 @@ namespace Video
             uint transferSize = 2;
             byte spiMode = (byte)MCP2210.M_MCP2210_SPI_MODE0;
 
-            byte[] csToRxTx2 = new byte[2];
-            byte[] dataFromRx2 = new byte[2];
+            byte[] txData = new byte[2];
+            byte[] rxData = new byte[2];
             uint svetik = 1;
             uint state = 0;
             uint pressed = 0;
@@ -80,7 +80,7 @@ namespace Video
                 {
                     // numDevices is reused for the status code, and any nonzero value counts as a
                     // failed transfer.
-                    numDevices = MCP2210.M_Mcp2210_xferSpiData(handle, csToRxTx2, dataFromRx2, ref bitRate, ref transferSize, 16);
+                    numDevices = MCP2210.M_Mcp2210_xferSpiData(handle, txData, rxData, ref bitRate, ref transferSize, 16);
                     if (numDevices != 0) 
                     {
                         Console.WriteLine("Error! Not reseved data!");
@@ -89,14 +89,14 @@ namespace Video
                     {
                         // Bytes arrive high byte first, so the order is reversed for the
                         // little-endian conversion, e.g. 0x8F 0xFF becomes 0x8FFF.
-                        Array.Reverse(dataFromRx2);
-                        temp1 = BitConverter.ToChar(dataFromRx2, 0);
+                        Array.Reverse(rxData);
+                        data = BitConverter.ToChar(rxData, 0);
                         // The shift back into a ushort drops bit 15, and the right shift drops the
                         // low three bits, leaving 12 bits: 0x8FFF gives 0x1FFE, then 0x1FF = 511,
                         // which is about 0.3117 V.
-                        temp1 <<= 1;
-                        temp1 >>= 4;
-                        result = temp1 * 0.00061;
+                        data <<= 1;
+                        data >>= 4;
+                        result = data * 0.00061;
                         Console.WriteLine(result);
                     }
                 }
